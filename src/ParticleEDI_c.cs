@@ -32,7 +32,7 @@ namespace ParticleEDI
 			ParticleED.IParticleED* instance;
 			try
 			{
-				instance = memory != null ? Module1.agl(memory) : null;
+				instance = memory != null ? Module1.ConstructParticleED(memory) : null;
 				constructed = true;
 			}
 			finally
@@ -55,7 +55,7 @@ namespace ParticleEDI
 			ParticleED.IParticleED* instance = pIParticleED;
 			if (instance != null)
 			{
-				Module1.agk(instance);
+				Module1.DestroyParticleED(instance);
 				Module1.delete((void*)instance);
 				pIParticleED = null;
 			}
@@ -63,22 +63,22 @@ namespace ParticleEDI
 
 		public unsafe int DrawScreen()
 		{
-			return Module1.age(pIParticleED);
+			return Module1.DrawScreen(pIParticleED);
 		}
 
 		public unsafe uint GetOpenedProjectParticleCount()
 		{
-			return Module1.agb(pIParticleED);
+			return Module1.GetOpenedProjectParticleCount(pIParticleED);
 		}
 
 		public unsafe bool ClearLoadedProjectParamsBuffer()
 		{
-			return Module1.afz(pIParticleED) == 1;
+			return Module1.ClearLoadedProjectParamsBuffer(pIParticleED) == 1;
 		}
 
 		public unsafe void SetViewZoom(float zoom)
 		{
-			Module1.afs(pIParticleED, zoom);
+			Module1.SetViewZoom(pIParticleED, zoom);
 		}
 
 		public unsafe bool SetBGColor(
@@ -91,12 +91,12 @@ namespace ParticleEDI
 			uint SubGridStep,
 			float fMasterVolume)
 		{
-			return Module1.afx(pIParticleED, BGColor, GridColor, SubGridColor, bEnableGrid, bEnableSubGrid, GridStep, SubGridStep, fMasterVolume) != 0;
+			return Module1.SetBGColor(pIParticleED, BGColor, GridColor, SubGridColor, bEnableGrid, bEnableSubGrid, GridStep, SubGridStep, fMasterVolume) != 0;
 		}
 
 		public unsafe void CleanupResources()
 		{
-			Module1.aft(pIParticleED);
+			Module1.CleanupResources(pIParticleED);
 		}
 
 		public unsafe bool ResizeView(
@@ -105,29 +105,29 @@ namespace ParticleEDI
 			uint width,
 			uint height)
 		{
-			return Module1.agg(pIParticleED, left, top, width, height) != 0;
+			return Module1.ResizeView(pIParticleED, left, top, width, height) != 0;
 		}
 
 		public unsafe bool SetRandomSeed(uint seed)
 		{
-			return Module1.agf(pIParticleED, seed) != 0;
+			return Module1.SetRandomSeed(pIParticleED, seed) != 0;
 		}
 
 		public unsafe void ClearCurrentParticle_And_Define()
 		{
-			Module1.afr(pIParticleED);
+			Module1.ClearCurrentParticle_And_Define(pIParticleED);
 		}
 
 		public unsafe void SetViewOptionSetting(
 			bool b_reverse_y,
 			bool b_reverse_rot)
 		{
-			Module1.afo(pIParticleED, b_reverse_y ? 1 : 0, b_reverse_rot ? 1 : 0);
+			Module1.SetViewOptionSetting(pIParticleED, b_reverse_y ? 1 : 0, b_reverse_rot ? 1 : 0);
 		}
 
 		public unsafe void SetSoundOnOff(bool b_sound_on)
 		{
-			Module1.afn(pIParticleED, b_sound_on ? 1 : 0);
+			Module1.SetSoundOnOff(pIParticleED, b_sound_on ? 1 : 0);
 		}
 
 		public unsafe void SetEffectPlayState(
@@ -135,17 +135,17 @@ namespace ParticleEDI
 			bool b_move_on,
 			bool b_rotate_on)
 		{
-			Module1.afm(pIParticleED, b_play_on ? 1 : 0, b_move_on, b_rotate_on);
+			Module1.SetEffectPlayState(pIParticleED, b_play_on ? 1 : 0, b_move_on, b_rotate_on);
 		}
 
 		public unsafe void SetEffectMovingState(float f_value)
 		{
-			Module1.afl(pIParticleED, f_value);
+			Module1.SetEffectMovingState(pIParticleED, f_value);
 		}
 
 		public unsafe void SetEffectRotationState(float f_value)
 		{
-			Module1.afk(pIParticleED, f_value);
+			Module1.SetEffectRotationState(pIParticleED, f_value);
 		}
 
 		[HandleProcessCorruptedStateExceptions]

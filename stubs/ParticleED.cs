@@ -82,19 +82,19 @@ internal static unsafe class Module1
 		return Engines[engine->Index];
 	}
 
-	public static ParticleED.IParticleED* agl(ParticleED.IParticleED* engine)
+	public static ParticleED.IParticleED* ConstructParticleED(ParticleED.IParticleED* engine)
 	{
 		Engines.Add(new ParticleED.EngineState());
 		engine->Index = Engines.Count - 1;
 		return engine;
 	}
 
-	public static void agk(ParticleED.IParticleED* engine)
+	public static void DestroyParticleED(ParticleED.IParticleED* engine)
 	{
 		Engines[engine->Index] = null;
 	}
 
-	public static int age(ParticleED.IParticleED* engine)
+	public static int DrawScreen(ParticleED.IParticleED* engine)
 	{
 		ParticleED.EngineState state = State(engine);
 		if (state.Width == 0u || state.Height == 0u)
@@ -108,12 +108,12 @@ internal static unsafe class Module1
 		return 1;
 	}
 
-	public static uint agb(ParticleED.IParticleED* engine)
+	public static uint GetOpenedProjectParticleCount(ParticleED.IParticleED* engine)
 	{
 		return State(engine).ParticleCount;
 	}
 
-	public static int afz(ParticleED.IParticleED* engine)
+	public static int ClearLoadedProjectParamsBuffer(ParticleED.IParticleED* engine)
 	{
 		ParticleED.EngineState state = State(engine);
 		int held = state.ParticleCount != 0u ? 1 : 0;
@@ -121,12 +121,12 @@ internal static unsafe class Module1
 		return held;
 	}
 
-	public static void afs(ParticleED.IParticleED* engine, float zoom)
+	public static void SetViewZoom(ParticleED.IParticleED* engine, float zoom)
 	{
 		State(engine).Zoom = zoom;
 	}
 
-	public static int afx(ParticleED.IParticleED* engine, uint BGColor, uint GridColor, uint SubGridColor, uint bEnableGrid, uint bEnableSubGrid, uint GridStep, uint SubGridStep, float fMasterVolume)
+	public static int SetBGColor(ParticleED.IParticleED* engine, uint BGColor, uint GridColor, uint SubGridColor, uint bEnableGrid, uint bEnableSubGrid, uint GridStep, uint SubGridStep, float fMasterVolume)
 	{
 		ParticleED.EngineState state = State(engine);
 		state.BGColor = BGColor;
@@ -140,14 +140,14 @@ internal static unsafe class Module1
 		return 1;
 	}
 
-	public static void aft(ParticleED.IParticleED* engine)
+	public static void CleanupResources(ParticleED.IParticleED* engine)
 	{
 		ParticleED.EngineState state = State(engine);
 		state.Width = 0u;
 		state.Height = 0u;
 	}
 
-	public static int agg(ParticleED.IParticleED* engine, uint left, uint top, uint width, uint height)
+	public static int ResizeView(ParticleED.IParticleED* engine, uint left, uint top, uint width, uint height)
 	{
 		ParticleED.EngineState state = State(engine);
 		state.Left = left;
@@ -157,30 +157,30 @@ internal static unsafe class Module1
 		return width != 0u && height != 0u ? 1 : 0;
 	}
 
-	public static int agf(ParticleED.IParticleED* engine, uint seed)
+	public static int SetRandomSeed(ParticleED.IParticleED* engine, uint seed)
 	{
 		State(engine).Seed = seed;
 		return 1;
 	}
 
-	public static void afr(ParticleED.IParticleED* engine)
+	public static void ClearCurrentParticle_And_Define(ParticleED.IParticleED* engine)
 	{
 		State(engine).ParticleCount = 0u;
 	}
 
-	public static void afo(ParticleED.IParticleED* engine, int b_reverse_y, int b_reverse_rot)
+	public static void SetViewOptionSetting(ParticleED.IParticleED* engine, int b_reverse_y, int b_reverse_rot)
 	{
 		ParticleED.EngineState state = State(engine);
 		state.ReverseY = b_reverse_y;
 		state.ReverseRot = b_reverse_rot;
 	}
 
-	public static void afn(ParticleED.IParticleED* engine, int b_sound_on)
+	public static void SetSoundOnOff(ParticleED.IParticleED* engine, int b_sound_on)
 	{
 		State(engine).SoundOn = b_sound_on;
 	}
 
-	public static void afm(ParticleED.IParticleED* engine, int b_play_on, bool b_move_on, bool b_rotate_on)
+	public static void SetEffectPlayState(ParticleED.IParticleED* engine, int b_play_on, bool b_move_on, bool b_rotate_on)
 	{
 		ParticleED.EngineState state = State(engine);
 		state.PlayOn = b_play_on;
@@ -188,12 +188,12 @@ internal static unsafe class Module1
 		state.RotateOn = b_rotate_on;
 	}
 
-	public static void afl(ParticleED.IParticleED* engine, float f_value)
+	public static void SetEffectMovingState(ParticleED.IParticleED* engine, float f_value)
 	{
 		State(engine).MovingValue = f_value;
 	}
 
-	public static void afk(ParticleED.IParticleED* engine, float f_value)
+	public static void SetEffectRotationState(ParticleED.IParticleED* engine, float f_value)
 	{
 		State(engine).RotationValue = f_value;
 	}
