@@ -219,7 +219,7 @@ namespace msclr.interop
 
 		private unsafe void FreeBuffer()
 		{
-			Module1.agm((void*)_ptr);
+			Module1.DeleteArray((void*)_ptr);
 			_ptr = null;
 		}
 
@@ -285,7 +285,7 @@ namespace std
 		{
 			*(int*)_tmpl = 0;
 			*(int*)((byte*)_tmpl + 4) = 0;
-			Module1.vs((NativeBlock*)_tmpl, (NativeBlock*)_right);
+			Module1.CopyBlock((NativeBlock*)_tmpl, (NativeBlock*)_right);
 		}
 
 		[SpecialName]
@@ -294,7 +294,7 @@ namespace std
 			uint block = *(uint*)((byte*)buffer + 4);
 			if (block != 0u)
 			{
-				Module1.st(block);
+				Module1.FreeBlock(block);
 			}
 		}
 	}

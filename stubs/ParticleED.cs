@@ -53,12 +53,12 @@ internal static unsafe class Module1
 		Marshal.FreeHGlobal((IntPtr)memory);
 	}
 
-	public static void agm(void* buffer)
+	public static void DeleteArray(void* buffer)
 	{
 		delete(buffer);
 	}
 
-	public static void vs(std.NativeBlock* _tmpl, std.NativeBlock* _right)
+	public static void CopyBlock(std.NativeBlock* _tmpl, std.NativeBlock* _right)
 	{
 		if (_right->Block == 0u)
 		{
@@ -71,7 +71,7 @@ internal static unsafe class Module1
 		_tmpl->Block = (uint)Blocks.Count;
 	}
 
-	public static void st(uint block)
+	public static void FreeBlock(uint block)
 	{
 		Marshal.FreeHGlobal(Blocks[(int)block - 1]);
 		Blocks[(int)block - 1] = IntPtr.Zero;
