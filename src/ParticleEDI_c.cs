@@ -39,7 +39,7 @@ namespace ParticleEDI
 			{
 				if (!constructed)
 				{
-					Module1.delete((void*)memory);
+					Module1.delete(memory);
 				}
 			}
 			pIParticleED = instance;
@@ -56,7 +56,7 @@ namespace ParticleEDI
 			if (instance != null)
 			{
 				Module1.DestroyParticleED(instance);
-				Module1.delete((void*)instance);
+				Module1.delete(instance);
 				pIParticleED = null;
 			}
 		}
@@ -219,7 +219,7 @@ namespace msclr.interop
 
 		private unsafe void FreeBuffer()
 		{
-			Module1.DeleteArray((void*)_ptr);
+			Module1.DeleteArray(_ptr);
 			_ptr = null;
 		}
 
