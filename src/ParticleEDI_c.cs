@@ -300,7 +300,7 @@ namespace std
 	}
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal class ModuleUninitializer : Stack
 	{
