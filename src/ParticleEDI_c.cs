@@ -281,11 +281,11 @@ namespace std
 	internal struct NativeBuffer
 	{
 		[SpecialName]
-		public static unsafe void CopyConstruct(NativeBuffer* _tmpl, NativeBuffer* _right)
+		public static unsafe void CopyConstruct(NativeBuffer* target, NativeBuffer* source)
 		{
-			*(int*)_tmpl = 0;
-			*(int*)((byte*)_tmpl + 4) = 0;
-			Module1.CopyBlock((NativeBlock*)_tmpl, (NativeBlock*)_right);
+			*(int*)target = 0;
+			*(int*)((byte*)target + 4) = 0;
+			Module1.CopyBlock((NativeBlock*)target, (NativeBlock*)source);
 		}
 
 		[SpecialName]

@@ -58,17 +58,17 @@ internal static unsafe class Module1
 		delete(buffer);
 	}
 
-	public static void CopyBlock(std.NativeBlock* _tmpl, std.NativeBlock* _right)
+	public static void CopyBlock(std.NativeBlock* target, std.NativeBlock* source)
 	{
-		if (_right->Block == 0u)
+		if (source->Block == 0u)
 		{
 			return;
 		}
-		IntPtr copy = Marshal.AllocHGlobal(_right->Size);
-		Buffer.MemoryCopy(Blocks[(int)_right->Block - 1].ToPointer(), copy.ToPointer(), _right->Size, _right->Size);
+		IntPtr copy = Marshal.AllocHGlobal(source->Size);
+		Buffer.MemoryCopy(Blocks[(int)source->Block - 1].ToPointer(), copy.ToPointer(), source->Size, source->Size);
 		Blocks.Add(copy);
-		_tmpl->Size = _right->Size;
-		_tmpl->Block = (uint)Blocks.Count;
+		target->Size = source->Size;
+		target->Block = (uint)Blocks.Count;
 	}
 
 	public static void FreeBlock(uint block)
